@@ -8,8 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -41,8 +39,8 @@ namespace SmsAssistant
         public static bool isLightTheme = false;
 
         /// <summary>
-        /// Each entry's PersonID equals its position in this list. CbSelected_Click relies on that,
-        /// reading a checkbox Tag as the list index.
+        /// Each entry's PersonID is the number it was loaded with. ContactsData sorts this list in
+        /// place, so CbSelected_Click finds an entry by its PersonID, read from a checkbox Tag.
         /// </summary>
         public List<PersonEntity> PersonsList
         {
@@ -649,10 +647,9 @@ namespace SmsAssistant
         /// </summary>
         private void CbSelected_Click(object sender, RoutedEventArgs e)
         {
-            // Tag is used as an index into PersonsList, which is valid while PersonID equals list
-            // position.
+            // Tag is the PersonID of the ticked contact.
             CheckBox chkbox = (CheckBox)sender;
-            PersonEntity pe = PersonsList[(int)chkbox.Tag];
+            PersonEntity pe = PersonsList.First(p => p.PersonID == (int)chkbox.Tag);
             if (chkbox.IsChecked == true)
             {
                 phoneNums.Append(pe.PhoneNumbers + ";");

@@ -57,8 +57,8 @@ namespace SmsAssistant
             var items = from a in toDoDB.Persons
                         where a.Groupname != (PhoneApplicationService.Current.State["groupname"] as Group).GroupName
                         group a by a.PersonName;
-            // PersonID is the index into PersonsList, and CbSelected_Click relies on that when it
-            // reads PersonsList[Tag]. It must stay sequential from zero in list order.
+            // PersonID numbers the entries from zero as they are loaded. ContactsData sorts the
+            // list in place, so CbSelected_Click finds an entry by its PersonID.
             int personID = 0;
             foreach (var item in items)
             {
@@ -275,7 +275,7 @@ namespace SmsAssistant
         private void CbSelected_Click(object sender, RoutedEventArgs e)
         {
             CheckBox cb = (CheckBox)sender;
-            PersonEntity p = PersonsList[(int)cb.Tag];
+            PersonEntity p = PersonsList.First(a => a.PersonID == (int)cb.Tag);
             // Checking appends "name;", and unchecking removes that text. A name that is a suffix
             // of another name's entry would also match the Replace.
             if (cb.IsChecked == true)

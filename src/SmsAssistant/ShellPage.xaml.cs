@@ -69,10 +69,9 @@ namespace SmsAssistant
 
 
 
-                    // The tile is matched by "groupid=" followed by the group name, not by the
-                    // numeric id read above.
+                    // The tile is matched by "groupid=" followed by the group's id, as it was pinned.
                     var tileToFind = ShellTile.ActiveTiles.FirstOrDefault(x =>
-                             x.NavigationUri.ToString().Contains("groupid=" + grp.GroupName));
+                             x.NavigationUri.ToString().Contains("groupid=" + grp.GroupID));
                     if (tileToFind != null)
                     {
 

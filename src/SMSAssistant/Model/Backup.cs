@@ -90,7 +90,7 @@ namespace SMSAssistant.Model
         public override string ToString()
         {
             // The display text needs a backup time; without one the type name is shown.
-            return BackupTime.HasValue ? string.Format(Resource.BackupDisplayText, messageCount) : base.ToString();
+            return BackupTime.HasValue ? string.Format(Resource.BackupDisplayText, messageCount, BackupTimeLocal) : base.ToString();
         }
     }
 }

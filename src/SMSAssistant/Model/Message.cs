@@ -6,7 +6,6 @@ namespace SMSAssistant.Model
 {
     using System.Data.Linq;
     using System.Runtime.Serialization;
-    using System.Windows.Documents;
 
     /// <summary>
     /// Entity stored in the "message" table. Every column setter raises Changing before the write
