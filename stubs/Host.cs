@@ -36,7 +36,15 @@ namespace StandIn
         /// <summary>A new phone: no stored files, tiles, licence or shown lines.</summary>
         public static void Reset()
         {
-            IsolatedStorageFile.GetUserStoreForApplication().Remove();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                foreach (string folder in store.GetDirectoryNames("*"))
+                {
+                    foreach (string file in store.GetFileNames(folder + "/*")) store.DeleteFile(folder + "/" + file);
+                    store.DeleteDirectory(folder);
+                }
+                foreach (string file in store.GetFileNames("*")) store.DeleteFile(file);
+            }
             ShellTile.Pinned.Clear();
             Licensed = false;
             Shown.Clear();

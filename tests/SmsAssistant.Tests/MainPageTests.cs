@@ -17,6 +17,9 @@ namespace SmsAssistant.Tests
             var carl = new CheckBox { Tag = page.PersonsList.Single(p => p.DisplayName == "Carl Wu").PersonID };
             host.Tap(carl, "CbSelected_Click");
             host.Tap(new CheckBox { Tag = page.PersonsList.Single(p => p.DisplayName == "Ann Lee").PersonID }, "CbSelected_Click");
+            host.Tap(page.ApplicationBar.Buttons[0]);
+            Assert.Equal("SMS To=555-0404;555-0101; Body=", Device.Shown.Last());
+
             host.Tap(carl);
             host.Tap(page.ApplicationBar.Buttons[0]);
 
