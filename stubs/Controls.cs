@@ -39,10 +39,7 @@ namespace System.Windows.Controls
     public class StackPanel : Panel { }
     public class Canvas : Panel { }
 
-    public class Border : FrameworkElement
-    {
-        public UIElement Child { get; set; }
-    }
+    public class Border : FrameworkElement { }
 
     public class TextBlock : FrameworkElement
     {

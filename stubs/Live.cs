@@ -175,8 +175,6 @@ namespace Microsoft.Live.Controls
     public class SignInButton : Control
     {
         private LiveConnectSession session;
-        public string ClientId { get; set; }
-        public string Scopes { get; set; }
         public string SignInText { get; set; }
         public string SignOutText { get; set; }
         public event EventHandler<LiveConnectSessionChangedEventArgs> SessionChanged;

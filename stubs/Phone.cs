@@ -98,10 +98,7 @@ namespace Microsoft.Phone.Controls
 
     public class Pivot : ListBox { }
 
-    public class PivotItem : ContentControl
-    {
-        public object Header { get; set; }
-    }
+    public class PivotItem : ContentControl { }
 
     public class GroupViewOpenedEventArgs : EventArgs
     {
@@ -383,14 +380,8 @@ namespace Microsoft.Phone.UserData
 
     public class ContactsSearchEventArgs : EventArgs
     {
-        internal ContactsSearchEventArgs(IEnumerable<Contact> results, object state)
-        {
-            Results = results;
-            State = state;
-        }
-
+        internal ContactsSearchEventArgs(IEnumerable<Contact> results) { Results = results; }
         public IEnumerable<Contact> Results { get; }
-        public object State { get; }
     }
 
     /// <summary>Searches the address book file; the results follow through the dispatcher.</summary>
@@ -401,7 +392,7 @@ namespace Microsoft.Phone.UserData
         public void SearchAsync(string filter, FilterKind filterKind, object state)
         {
             var results = Device.AddressBook();
-            Dispatcher.UI.BeginInvoke(() => SearchCompleted?.Invoke(this, new ContactsSearchEventArgs(results, state)));
+            Dispatcher.UI.BeginInvoke(() => SearchCompleted?.Invoke(this, new ContactsSearchEventArgs(results)));
         }
     }
 }

@@ -226,7 +226,6 @@ namespace System.Windows.Media
     public class PlaneProjection : Projection
     {
         public static readonly DependencyProperty RotationXProperty = new DependencyProperty();
-        public double RotationX { get; set; }
     }
 
     public static class VisualTreeHelper
@@ -277,8 +276,7 @@ namespace System.Windows.Media.Imaging
     public class BitmapImage
     {
         public BitmapImage() { }
-        public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-        public Uri UriSource { get; set; }
+        public BitmapImage(Uri uriSource) { }
         public BitmapCreateOptions CreateOptions { get; set; }
         public void SetSource(Stream streamSource) { streamSource.CopyTo(Stream.Null); }
     }

@@ -103,7 +103,6 @@ namespace StandIn
                     case ItemsControl items: items.Items.Add(obj); break;
                     case ContentControl content: content.Content = obj; break;
                     case UserControl user: user.Content = (UIElement)obj; break;
-                    case Border border: border.Child = (UIElement)obj; break;
                 }
             }
         }

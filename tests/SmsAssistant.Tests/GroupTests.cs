@@ -64,6 +64,7 @@ namespace SmsAssistant.Tests
             host.Tap(new MenuItem { DataContext = friends }, "menuPinToStart_Click");
             host.Tap(new MenuItem { DataContext = friends }, "menuModify_Click");
             Edit(host, "Mates");
+            host.Until(() => ((MainPage)host.Page).PersonsList.Count == 5);
 
             using (var db = new ToDataContext(ToDataContext.DBConnectionString))
             {
@@ -90,6 +91,7 @@ namespace SmsAssistant.Tests
             }
 
             host.Tap(delete);
+            host.Until(() => ((MainPage)host.Page).PersonsList.Count == 5);
             using (var db = new ToDataContext(ToDataContext.DBConnectionString))
             {
                 Assert.Empty(db.Groups);
