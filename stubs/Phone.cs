@@ -344,17 +344,9 @@ namespace Microsoft.Phone.Tasks
         public void Show()
         {
             string pick = Device.Answer();
-            var result = new PhoneNumberResult { TaskResult = TaskResult.Cancel };
-            foreach (var contact in Device.AddressBook())
-            {
-                foreach (var number in contact.PhoneNumbers)
-                {
-                    if (result.TaskResult == TaskResult.Cancel && (pick == contact.DisplayName || pick == number.PhoneNumber))
-                    {
-                        result = new PhoneNumberResult { TaskResult = TaskResult.OK, DisplayName = contact.DisplayName, PhoneNumber = number.PhoneNumber };
-                    }
-                }
-            }
+            var result = Device.AddressBook()
+                .SelectMany(c => c.PhoneNumbers.Select(n => new PhoneNumberResult { TaskResult = TaskResult.OK, DisplayName = c.DisplayName, PhoneNumber = n.PhoneNumber }))
+                .FirstOrDefault(r => pick == r.DisplayName || pick == r.PhoneNumber) ?? new PhoneNumberResult { TaskResult = TaskResult.Cancel };
             Device.Show("PhoneNumberChooser -> " + (result.TaskResult == TaskResult.OK ? result.DisplayName + " " + result.PhoneNumber : "Cancel"));
             Dispatcher.UI.BeginInvoke(() => Completed?.Invoke(this, result));
         }
