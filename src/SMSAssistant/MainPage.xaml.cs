@@ -286,6 +286,13 @@ namespace SMSAssistant
                 };
                 menu_CallItem.Click += new RoutedEventHandler(MenuItem_call_Click);
                 menu.Items.Add(menu_CallItem);
+
+                var menu_EditItem = new MenuItem()
+                {
+                    Header = Resource.MenuEditHeader,
+                };
+                menu_EditItem.Click += new RoutedEventHandler(MenuItem_edit_Click);
+                menu.Items.Add(menu_EditItem);
             }
         }
 

@@ -61,7 +61,7 @@ namespace SMSAssistant
                 message = msgDB.Messages.FirstOrDefault(m => m.Id == id);
                 if (message != null)
                 {
-                    ApplicationTitle.Content = message.Contact.DisplayName;
+                    if (message.Contact != null) ApplicationTitle.Content = message.Contact.DisplayName;
                     if (string.IsNullOrEmpty(message.Content))
                     {
                         ContentPanel.Text = string.Empty;

@@ -59,7 +59,7 @@ namespace SMSAssistant.Tests
             var host = Phone.Start("", Phone.Msg("see you", Phone.Ann), Phone.Msg("hello", minutesAgo: 1));
             var menus = App.ViewModel.Items.Select(item => new ContextMenu { DataContext = item }).ToList();
             foreach (var menu in menus) host.Tap(menu, "cMenu_Opened");
-            Assert.Equal(new object[] { "Copy", "Forward", "Delete", "Call" }, menus[0].Items.Cast<MenuItem>().Select(i => i.Header));
+            Assert.Equal(new object[] { "Copy", "Forward", "Delete", "Call", "Edit" }, menus[0].Items.Cast<MenuItem>().Select(i => i.Header));
 
             foreach (int i in new[] { 0, 1, 3 }) host.Tap(menus[0].Items[i]);
             Assert.Equal(new[] { "Clipboard: see you", "Toast: Copied", "SMS To= Body=see you", "Call Ann Lee 555-0101" }, Device.Shown.TakeLast(4));

@@ -72,11 +72,13 @@ namespace SMSAssistant.Tests
         }
 
         [Fact]
-        public void EditOpensASavedMessageAndSaveUpdatesThatRow()
+        public void EditOpensASavedMessageAndSaveUpdatesThatRowAlsoWithoutAContact()
         {
-            var host = Phone.Start("", Phone.Msg("draft", Phone.Ann, 5), Phone.Msg("other"));
+            var host = Phone.Start("Nobody", Phone.Msg("draft", Phone.Ann, 5), Phone.Msg("other"));
             var item = App.ViewModel.Items.Single(i => i.Message.Content == "draft");
-            host.Tap(new MenuItem { DataContext = item }, "MenuItem_edit_Click");
+            var menu = new ContextMenu { DataContext = item };
+            host.Tap(menu, "cMenu_Opened");
+            host.Tap(menu.Items.Cast<MenuItem>().Single(i => (string)i.Header == Resource.MenuEditHeader));
             var page = Assert.IsType<NewMessageView>(host.Page);
             Assert.Equal("draft", page.ContentPanel.Text);
 
@@ -89,6 +91,14 @@ namespace SMSAssistant.Tests
                 Assert.Equal(2, db.Messages.Count());
                 Assert.Equal("Ann Lee", db.Messages.Single(m => m.Id == item.Message.Id && m.Content == "final").Contact.DisplayName);
             }
+
+            page = New(host);
+            host.Do(() => page.ContentPanel.Text = "no one");
+            host.Tap(page.ApplicationBar.Buttons[0]);
+            host.Do(() => ((MainPage)host.Page).messageList.SelectedItem = App.ViewModel.Items[0]);
+            page = Assert.IsType<NewMessageView>(host.Page);
+            Assert.Equal(Resource.ChooseContact, page.ApplicationTitle.Content);
+            Assert.Equal("no one", page.ContentPanel.Text);
         }
 
         [Fact]
