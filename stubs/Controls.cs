@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -130,7 +131,20 @@ namespace System.Windows.Controls
     public class ItemsControl : Control
     {
         private ItemCollection items;
-        public IEnumerable ItemsSource { get; set; }
+        private IEnumerable itemsSource;
+        /// <summary>A change of an observable ItemsSource goes to OnItemsChanged.</summary>
+        public IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set
+            {
+                if (itemsSource is INotifyCollectionChanged old) old.CollectionChanged -= SourceChanged;
+                itemsSource = value;
+                if (value is INotifyCollectionChanged source) source.CollectionChanged += SourceChanged;
+            }
+        }
+        private void SourceChanged(object sender, NotifyCollectionChangedEventArgs e) { OnItemsChanged(e); }
+        protected virtual void OnItemsChanged(NotifyCollectionChangedEventArgs e) { }
         /// <summary>Shows the items of ItemsSource when it is set.</summary>
         public ItemCollection Items => ItemsSource != null ? new ItemCollection(this, ItemsSource) : items ?? (items = new ItemCollection(this, null));
         public ItemContainerGenerator ItemContainerGenerator { get; } = new ItemContainerGenerator();

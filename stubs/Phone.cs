@@ -6,6 +6,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -178,6 +179,12 @@ namespace Microsoft.Phone.Controls
     public class MultiselectList : ItemsControl
     {
         public IList SelectedItems { get; } = new List<object>();
+
+        /// <summary>An item that leaves the list leaves the selection too.</summary>
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            foreach (object item in SelectedItems.Cast<object>().Where(i => !Items.Contains(i)).ToList()) SelectedItems.Remove(item);
+        }
     }
 
     public class PerformanceProgressBar : ProgressBar { }

@@ -100,8 +100,11 @@ namespace SMSAssistant.Tests
             host.Tap(page.ApplicationBar.Buttons[1]);
             Assert.Equal(Phone.Box(Resource.SelectABackupRequired), Device.Shown.Last());
 
+            page.backupList.ItemsSource = Model(page).Backups; // as its ItemsSource="{Binding Backups}", which the stand-in does not evaluate
             foreach (var b in Model(page).Backups.Where(b => b.BackupFileUrl != "c.TXT")) page.backupList.SelectedItems.Add(b);
             host.Tap(page.ApplicationBar.Buttons[1]);
+            host.Tap(page.ApplicationBar.Buttons[1]);
+            Assert.Equal(Phone.Box(Resource.SelectABackupRequired), Device.Shown.Last());
 
             Assert.Contains(Phone.Box(Resource.ConfirmToDelete), Device.Shown);
             Assert.False(File.Exists(a));

@@ -29,7 +29,7 @@ namespace SMSAssistant.Tests
             party.Title = "Party";
             var host = Phone.Start("", Phone.Msg("lunch at noon", Phone.Ann), party);
             var page = (MainPage)host.Page;
-            foreach (var (text, found) in new[] { ("noon", "lunch at noon"), ("Ann", "lunch at noon"), ("0101", "lunch at noon"), ("Party", "at eight"), ("at", "lunch at noon,at eight"), ("", "lunch at noon,at eight") })
+            foreach (var (text, found) in new[] { ("NOON", "lunch at noon"), ("ann", "lunch at noon"), ("0101", "lunch at noon"), ("Party", "at eight"), ("at", "lunch at noon,at eight"), ("", "lunch at noon,at eight") })
             {
                 host.Do(() => page.searchBox.Text = text);
                 host.Tap(page.btnSearch);

@@ -42,8 +42,8 @@ namespace SmsAssistant.Tests
             host.Tap(host.Page.ApplicationBar.Buttons[1]);
             Edit(host, " ");
             Assert.StartsWith("MessageBox: " + AppResources.GroupNameError, Device.Shown.Last());
-            Edit(host, "Friends");
-            Assert.StartsWith("MessageBox: " + AppResources.GroupNameRe, Device.Shown.Last());
+            Edit(host, "friends");
+            Assert.Equal("MessageBox: " + AppResources.GroupNameRe + " [" + AppResources.Prompt + "] -> OK", Device.Shown.Last());
             host.Do(() => host.Find<TextBox>("tbGroupname").Text = "Old school friends");
             Assert.StartsWith("MessageBox: " + AppResources.GroupNameLengthError, Device.Shown.Last());
             Assert.Equal("Old school ", host.Find<TextBox>("tbGroupname").Text);
