@@ -183,7 +183,8 @@ namespace Microsoft.Phone.Controls
         /// <summary>An item that leaves the list leaves the selection too.</summary>
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
-            foreach (object item in SelectedItems.Cast<object>().Where(i => !Items.Contains(i)).ToList()) SelectedItems.Remove(item);
+            var items = Items;
+            foreach (object item in SelectedItems.Cast<object>().Where(i => !items.Contains(i)).ToList()) SelectedItems.Remove(item);
         }
     }
 
