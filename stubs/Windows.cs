@@ -137,12 +137,14 @@ namespace System.Windows
         private object dataContext;
         private ResourceDictionary resources;
         internal Dictionary<string, object> NameScope;
+        /// <summary>The page's bindings, evaluated when its DataContext is set.</summary>
+        internal List<Action> Bindings;
 
         public string Name { get; set; }
         public object Tag { get; set; }
         public FrameworkElement Parent { get; internal set; }
         /// <summary>Inherited from the parent unless set.</summary>
-        public object DataContext { get { return dataContext ?? Parent?.DataContext; } set { dataContext = value; } }
+        public object DataContext { get { return dataContext ?? Parent?.DataContext; } set { dataContext = value; Bindings?.ForEach(bind => bind()); } }
         public ResourceDictionary Resources => resources ?? (resources = new ResourceDictionary { FallsBack = true });
         public event RoutedEventHandler Loaded;
 

@@ -1,6 +1,7 @@
 // Stands in for Silverlight's XAML parser behind Application.LoadComponent: reads the XAML that the
 // markup compile (Xaml.targets) embedded, creates its elements, registers x:Name for FindName, sets
-// plain attribute values and wires event attributes to the component's methods. Bindings,
+// plain attribute values and wires event attributes to the component's methods. A plain
+// {Binding Path} is evaluated once, when the page's DataContext is set; other bindings,
 // StaticResource and templates are skipped, not evaluated.
 using System;
 using System.Collections;
@@ -9,6 +10,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
@@ -26,7 +28,11 @@ namespace StandIn
             string path = resourceLocator.OriginalString;
             XElement root = Read(component.GetType().Assembly, path.Substring(path.IndexOf(";component/") + 11)).Root;
             var scope = new Dictionary<string, object>();
-            if (component is FrameworkElement element) element.NameScope = scope;
+            if (component is FrameworkElement element)
+            {
+                element.NameScope = scope;
+                element.Bindings = new List<Action>();
+            }
             Fill(component, root, component, scope);
         }
 
@@ -64,6 +70,10 @@ namespace StandIn
                 else if (a.Name.Namespace != X && !a.Name.LocalName.Contains('.') && !a.Value.StartsWith("{"))
                 {
                     Set(target, a.Name.LocalName, a.Value, component);
+                }
+                else if (Regex.Match(a.Value, @"^\{Binding\s*([\w.]*)\}$") is Match binding && binding.Success && target is FrameworkElement bound && component is FrameworkElement page)
+                {
+                    page.Bindings.Add(() => Bind(bound, a.Name.LocalName, binding.Groups[1].Value));
                 }
             }
             FillChildren(target, element, component, scope);
@@ -118,6 +128,18 @@ namespace StandIn
             object obj = Activator.CreateInstance(type);
             Fill(obj, element, component, scope);
             return obj;
+        }
+
+        /// <summary>Sets the property to the value at the path from the element's DataContext.</summary>
+        private static void Bind(FrameworkElement target, string name, string path)
+        {
+            object value = target.DataContext;
+            foreach (string step in path.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                value = value?.GetType().GetProperty(step)?.GetValue(value);
+            }
+            PropertyInfo property = target.GetType().GetProperty(name);
+            if (property != null && property.CanWrite && (value == null || property.PropertyType.IsInstanceOfType(value))) property.SetValue(target, value);
         }
 
         private static void Set(object target, string name, string value, object component)

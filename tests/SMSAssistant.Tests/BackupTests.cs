@@ -100,8 +100,7 @@ namespace SMSAssistant.Tests
             host.Tap(page.ApplicationBar.Buttons[1]);
             Assert.Equal(Phone.Box(Resource.SelectABackupRequired), Device.Shown.Last());
 
-            page.backupList.ItemsSource = Model(page).Backups; // as its ItemsSource="{Binding Backups}", which the stand-in does not evaluate
-            foreach (var b in Model(page).Backups.Where(b => b.BackupFileUrl != "c.TXT")) page.backupList.SelectedItems.Add(b);
+            foreach (var b in page.backupList.Items.Cast<Backup>().Where(b => b.BackupFileUrl != "c.TXT")) page.backupList.SelectedItems.Add(b);
             host.Tap(page.ApplicationBar.Buttons[1]);
             host.Tap(page.ApplicationBar.Buttons[1]);
             Assert.Equal(Phone.Box(Resource.SelectABackupRequired), Device.Shown.Last());

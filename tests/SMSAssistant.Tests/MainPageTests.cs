@@ -45,7 +45,7 @@ namespace SMSAssistant.Tests
         public void TappingAMessageOpensItWithItsContactAndText()
         {
             var host = Phone.Start("", Phone.Msg("see you", Phone.Ann));
-            host.Do(() => ((MainPage)host.Page).messageList.SelectedItem = App.ViewModel.Items[0]);
+            host.Do(() => ((MainPage)host.Page).messageList.SelectedIndex = 0);
 
             var page = Assert.IsType<NewMessageView>(host.Page);
             Assert.Equal("Navigate /NewMessageView.xaml?id=1", Device.Shown.Last(l => l.StartsWith("Navigate")));

@@ -95,7 +95,7 @@ namespace SMSAssistant.Tests
             page = New(host);
             host.Do(() => page.ContentPanel.Text = "no one");
             host.Tap(page.ApplicationBar.Buttons[0]);
-            host.Do(() => ((MainPage)host.Page).messageList.SelectedItem = App.ViewModel.Items[0]);
+            host.Do(() => ((MainPage)host.Page).messageList.SelectedIndex = 0);
             page = Assert.IsType<NewMessageView>(host.Page);
             Assert.Equal(Resource.ChooseContact, page.ApplicationTitle.Content);
             Assert.Equal("no one", page.ContentPanel.Text);
