@@ -1,11 +1,13 @@
 // Stands in for Silverlight's XAML parser behind Application.LoadComponent: reads the XAML that the
 // markup compile (Xaml.targets) embedded, creates its elements, registers x:Name for FindName, sets
 // plain attribute values and wires event attributes to the component's methods. A plain
-// {Binding Path} is evaluated once, when the page's DataContext is set; other bindings,
-// StaticResource and templates are skipped, not evaluated.
+// {Binding Path} is evaluated when the page's DataContext is set, and again when that DataContext
+// raises PropertyChanged for the path's first property; other bindings, StaticResource and
+// templates are skipped, not evaluated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -73,7 +75,16 @@ namespace StandIn
                 }
                 else if (Regex.Match(a.Value, @"^\{Binding\s*([\w.]*)\}$") is Match binding && binding.Success && target is FrameworkElement bound && component is FrameworkElement page)
                 {
-                    page.Bindings.Add(() => Bind(bound, a.Name.LocalName, binding.Groups[1].Value));
+                    string name = a.Name.LocalName, path = binding.Groups[1].Value;
+                    INotifyPropertyChanged source = null;
+                    PropertyChangedEventHandler changed = (sender, e) => { if (e.PropertyName == path.Split('.')[0]) Bind(bound, name, path); };
+                    page.Bindings.Add(() =>
+                    {
+                        if (source != null) source.PropertyChanged -= changed;
+                        source = bound.DataContext as INotifyPropertyChanged;
+                        if (source != null) source.PropertyChanged += changed;
+                        Bind(bound, name, path);
+                    });
                 }
             }
             FillChildren(target, element, component, scope);

@@ -88,7 +88,7 @@ namespace SMSAssistant.Tests
             Phone.DriveFile("new.TXT");
             host.Tap(page.ApplicationBar.Buttons[2]);
             Assert.Equal(new[] { "file.smsassistantbackup/kept.TXT:4", "file.smsassistantbackup/new.TXT:0" },
-                Model(page).Backups.Select(b => b.FileID + ":" + b.MessageCount).OrderBy(b => b));
+                page.backupList.Items.Cast<Backup>().Select(b => b.FileID + ":" + b.MessageCount).OrderBy(b => b));
         }
 
         [Fact]
