@@ -236,9 +236,9 @@ namespace SmsAssistant
             }
             else
             {
-                // Replace removes every occurrence of "number;", so a number that is also the tail
-                // of a longer one (e.g. "23;" inside "123;") is removed from both.
-                PhoneNums = PhoneNums.Replace(pe.PhoneNumbers + ";", "");
+                // Only this one "number;" entry goes, so a longer number ending in it (e.g. "23;"
+                // and "123;") stays.
+                PhoneNums = MainPage.RemoveEntry(PhoneNums, pe.PhoneNumbers);
             }
             if (PhoneNums.Length > 0)
             {
@@ -398,7 +398,7 @@ namespace SmsAssistant
             // after the list reloads.
             if (PhoneNums.ToString().Contains(p.PhoneNumbers + ";"))
             {
-                PhoneNums=PhoneNums.Replace(p.PhoneNumbers + ";", "");
+                PhoneNums=MainPage.RemoveEntry(PhoneNums, p.PhoneNumbers);
             }
             //移出分组
                 var todoPerson = from todo in toDoDB.Persons
@@ -410,32 +410,32 @@ namespace SmsAssistant
                 }
                 var relationResults = from rl in toDoDB.Relations
                                       join g in toDoDB.Groups on rl.GroupID equals g.GroupID
-                                      where rl.PersonName == p.DisplayName
+                                      where rl.PersonName == p.DisplayName && g.GroupName == p.GroupName
                                       select rl;
-                // Only the first matching relation is deleted, even when the same name has
-                // several.
+                // Only the name's relation to this group is deleted; one to another group stays.
                 if (relationResults.Count() > 0)
                 {
                     toDoDB.Relations.DeleteOnSubmit(relationResults.First());
                 }
                 Group findgroup = toDoDB.Groups.Where(g => g.GroupName == p.GroupName).FirstOrDefault();
-                // The tile whose link carries "groupid=" plus this group's ID is updated; a group
+                // The tile whose link ends in "groupid=" plus this group's ID is updated; a group
                 // with no matching group row fails here when its ID is read.
-                var tile = ShellTile.ActiveTiles.FirstOrDefault(a => a.NavigationUri.ToString().Contains("groupid="+findgroup.GroupID));
+                var tile = ShellTile.ActiveTiles.FirstOrDefault(a => a.NavigationUri.ToString().EndsWith("groupid="+findgroup.GroupID));
                 if (tile != null)
                 {
                     StandardTileData NewTileData = new StandardTileData()
                     {
-                        Count = PersonsList.Count - 1
+                        Count = PersonsList.Count(a => a.DisplayName != p.DisplayName)
                     };
 
                     tile.Update(NewTileData);
                 }
                 toDoDB.SubmitChanges();
 
-                // Reloading rebuilds every checkbox unticked, while PhoneNums keeps the other
-                // ticked numbers; the two can disagree after this.
+                // Reloading rebuilds every checkbox unticked, so no number stays ticked either.
                 LoadData();
+                PhoneNums.Clear();
+                appBarBtnSend.IsEnabled = false;
                 pbLoad.Visibility = Visibility.Collapsed;
                 // Tells other pages that group data changed and needs refreshing.
                 App.isChanges = true;

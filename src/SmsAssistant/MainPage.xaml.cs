@@ -101,7 +101,7 @@ namespace SmsAssistant
             InitialAppBar();
          
             // phoneNums holds the current recipients as "number;" pieces, for example "123;456;".
-            // Unchecking removes one piece by string replacement.
+            // Unchecking removes that one piece again.
             phoneNums = new StringBuilder();
             phoneNums.Clear();      
         }
@@ -277,18 +277,17 @@ namespace SmsAssistant
         }
 
         /// <summary>
-        /// Runs on a worker thread. The query is deferred, so it is enumerated inside the
-        /// dispatcher call on the UI thread. The context is recreated so rows changed elsewhere are
-        /// read fresh.
+        /// Runs on a worker thread. The context is recreated and read inside the dispatcher call on
+        /// the UI thread, where the other handlers use it, so rows changed elsewhere are read fresh.
         /// </summary>
         private void Update()
         {
-            toDoDB.Dispose();                    
-            toDoDB = new ToDataContext(ToDataContext.DBConnectionString);
-            var Perlist = from Person todo in toDoDB.Persons select todo;
             int index=0;
             System.Windows.Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
+                toDoDB.Dispose();                    
+                toDoDB = new ToDataContext(ToDataContext.DBConnectionString);
+                var Perlist = from Person todo in toDoDB.Persons select todo;
                 foreach (Person p in Perlist)
                 {
                     PersonEntity pe = new PersonEntity(p);
@@ -335,10 +334,12 @@ namespace SmsAssistant
             
             foreach (Contact peple in e.Results)
             {
-                if (peple.GetPicture() != null)
+                Stream picture = peple.GetPicture();
+                if (picture != null)
                 {
-                    var picBytes = new byte[peple.GetPicture().Length];
-                    peple.GetPicture().Read(picBytes, 0, (int)peple.GetPicture().Length);
+                    var picBytes = new byte[picture.Length];
+                    picture.Read(picBytes, 0, (int)picture.Length);
+                    picture.Close();
                 try
                 {
                     BinaryWriter bw = new BinaryWriter(new IsolatedStorageFileStream("Images\\" + peple.DisplayName + ".jpg", FileMode.Create, store));
@@ -368,7 +369,7 @@ namespace SmsAssistant
                                 Groupname =AppResources.Ungrouped ,
                                 PersonName = peple.DisplayName,
                                 MobileNumber = peple.PhoneNumbers.ToArray().ElementAt(index).PhoneNumber,
-                                Pic_uri = ((peple.GetPicture() != null) ? "Images\\" + peple.DisplayName + ".jpg" : DefaultImge)
+                                Pic_uri = ((picture != null) ? "Images\\" + peple.DisplayName + ".jpg" : DefaultImge)
                             };
 
                             PersonEntity pentity = new PersonEntity(p);
@@ -386,7 +387,7 @@ namespace SmsAssistant
                             {
                                 PersonName = peple.DisplayName,
                                 MobileNumber = peple.PhoneNumbers.ToArray().ElementAt(index).PhoneNumber,
-                                Pic_uri = ((peple.GetPicture() != null) ? "Images\\" + peple.DisplayName + ".jpg" : DefaultImge)
+                                Pic_uri = ((picture != null) ? "Images\\" + peple.DisplayName + ".jpg" : DefaultImge)
                             };
 
                             var query = from rl in toDoDB.Relations
@@ -473,9 +474,9 @@ namespace SmsAssistant
                     if (!PersonsList[i].IsCheck)
                     {
                         PersonsList[i].IsCheck = true;
-                        // Only contacts not yet checked are appended here.
-                        phoneNums.Append(PersonsList[i].PhoneNumbers + ";");
                     }
+                    // Every contact is appended, as the recipients were cleared above.
+                    phoneNums.Append(PersonsList[i].PhoneNumbers + ";");
                 }
                 TxtAllSelect.IconUri = new Uri("/Images/dark/All_select_dark.png", UriKind.Relative);
                 TxtAllSelect.Text = AppResources.NotSelectAll;
@@ -657,9 +658,19 @@ namespace SmsAssistant
             }
             else
             {
-                phoneNums = phoneNums.Replace(pe.PhoneNumbers + ";", "");
+                phoneNums = RemoveEntry(phoneNums, pe.PhoneNumbers);
                 cbPersonList.Remove(chkbox);
             }
+        }
+
+        /// <summary>
+        /// Takes one whole "entry;" out of a list of such entries; an entry that only ends in the
+        /// same text stays.
+        /// </summary>
+        public static StringBuilder RemoveEntry(StringBuilder list, string entry)
+        {
+            int at = (";" + list).IndexOf(";" + entry + ";", StringComparison.Ordinal);
+            return at < 0 ? list : list.Remove(at, entry.Length + 1);
         }
 
         /// <summary>
@@ -836,9 +847,9 @@ namespace SmsAssistant
                         return;
                     }
                 }
-              // A pinned tile for this group is found by its "groupid=" query and removed along
-              // with the group.
-              ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().Contains("groupid=" + name.GroupID));
+              // A pinned tile for this group is found by its "groupid=" query ending and removed
+              // along with the group.
+              ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().EndsWith("groupid=" + name.GroupID));
               if (tile != null)
               {
                   tile.Delete();
@@ -887,7 +898,7 @@ namespace SmsAssistant
                     var ps = from Person p in toDoDB.Persons where p.Groupname == gp.GroupName select p;
                     foreach (Person p in ps)
                     {
-                        phoneNums = phoneNums.Replace(p.MobileNumber + ";", "");
+                        phoneNums = RemoveEntry(phoneNums, p.MobileNumber);
                     }
             }
         }
@@ -928,10 +939,13 @@ namespace SmsAssistant
                         p.Groupname = name;
                     }
                     gp.GroupName = name;
+                    // The list's group may come from a context that UpdateThread has replaced, so
+                    // the current context's row is renamed too.
+                    toDoDB.Groups.Single(a => a.GroupID == gp.GroupID).GroupName = name;
                     toDoDB.SubmitChanges();
                     if (num > 0) UpdateThread();
                     //重设TileData
-                    ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(a => a.NavigationUri.ToString().Contains("groupid=" + gp.GroupID));
+                    ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(a => a.NavigationUri.ToString().EndsWith("groupid=" + gp.GroupID));
                     if (tile!=null)
                     {
                         StandardTileData tileData = new StandardTileData
@@ -997,9 +1011,9 @@ namespace SmsAssistant
         /// </summary>
         private void menuPinToStart_Click(object sender, RoutedEventArgs e)
         {
-            // Tiles are keyed by "groupid=<id>" in their URI, matching the URI given to
+            // Tiles are keyed by the "groupid=<id>" ending of their URI, matching the URI given to
             // ShellTile.Create below.
-            ShellTile shelltile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("groupid=" + ((sender as Microsoft.Phone.Controls.MenuItem).DataContext as Group).GroupID));
+            ShellTile shelltile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("groupid=" + ((sender as Microsoft.Phone.Controls.MenuItem).DataContext as Group).GroupID));
             if ((Application.Current as App).IsTrial)
             {
                 MessageBox.Show(AppResources.TrialPrompt, AppResources.PinLimitPrompt, MessageBoxButton.OK);

@@ -62,8 +62,15 @@ namespace SmsAssistant
 
         public bool IsCheck
         {
-            get;
-            set;
+            get { return isCheck; }
+            set
+            {
+                if (isCheck != value)
+                {
+                    isCheck = value;
+                    NotifyPropertyChanged("IsCheck");
+                }
+            }
         }
 
         public int PersonID { get; set; }
@@ -97,11 +104,11 @@ namespace SmsAssistant
             GB2312Encoding gb = new GB2312Encoding();
             byte[] ZW = gb.GetBytes(CnChar);
 
-            // Only a single non-letter ASCII character encodes to one byte, and it is returned
-            // whole, e.g. "5" gives "5".
+            // Only a single non-letter ASCII character encodes to one byte, and it goes under
+            // "#", e.g. "5" gives "#".
             if (ZW.Length == 1)
             {
-                return CnChar.ToUpper();
+                return "#";
             }
 
             int i1 = ZW[0];
@@ -262,8 +269,7 @@ namespace SmsAssistant
 
             foreach (PersonEntity person in personlist)
             {
-                // The key must be one of the 27 names in Groups. Any other result, such as "5"
-                // from a one-character name, makes the indexer throw KeyNotFoundException.
+                // The key is always one of the 27 names in Groups.
                 groups[PersonEntity.GetFirstNameKey(person)].Add(person);
             }
         }
@@ -283,7 +289,7 @@ namespace SmsAssistant
                 foreach (var person in groups[Groups[i].ToString()])
                 {
                     person.IsCheck = true;
-                    sb.Append(person.PhoneNumbers);
+                    sb.Append(person.PhoneNumbers + ";");
                 }
             }
             return sb.ToString();

@@ -132,6 +132,8 @@ namespace SmsAssistant
                         Rel.GroupID = group.GroupID;
                         Rel.PersonName = p.PersonName;
                         toDoDB.Relations.InsertOnSubmit(Rel);
+                        // Submitted at once, so the name's next row finds this Relation.
+                        toDoDB.SubmitChanges();
                     }
                     else
                         findRel.First().GroupID = group.GroupID;
@@ -157,9 +159,9 @@ namespace SmsAssistant
         }
         public void UpdateTitle(Group gp)
         {
-            // Finds the pinned tile by a "groupid=" fragment in its URI; if none is pinned,
+            // Finds the pinned tile by the "groupid=" ending of its URI; if none is pinned,
             // nothing is updated.
-            var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("groupid=" + gp.GroupID));
+            var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith("groupid=" + gp.GroupID));
             if (tile != null)
             {
                 var ps = from todo in toDoDB.Persons
@@ -276,12 +278,11 @@ namespace SmsAssistant
         {
             CheckBox cb = (CheckBox)sender;
             PersonEntity p = PersonsList.First(a => a.PersonID == (int)cb.Tag);
-            // Checking appends "name;", and unchecking removes that text. A name that is a suffix
-            // of another name's entry would also match the Replace.
+            // Checking appends "name;", and unchecking removes that one entry again.
             if (cb.IsChecked == true)
                 StrBdContacts.Append(p.DisplayName + ";");
             else
-                StrBdContacts = StrBdContacts.Replace(p.DisplayName + ";", "");
+                StrBdContacts = MainPage.RemoveEntry(StrBdContacts, p.DisplayName);
         }
 
         #region INotifyPropertyChanged

@@ -11,13 +11,13 @@ namespace SmsAssistant
 		[Table]
 		public class Relation : INotifyPropertyChanged, INotifyPropertyChanging
 		{
-				private long _relationID;
+				private int _relationID;
 				/// <summary>
 				/// The database assigns this key on insert and AutoSync copies it back, so leave it
 				/// unset on new rows.
 				/// </summary>
 				[Column(IsPrimaryKey = true, IsDbGenerated = true, DbType = "INT NOT NULL Identity", CanBeNull = false, AutoSync = AutoSync.OnInsert)]
-				public long RelationID { 
+				public int RelationID { 
 						get
 						{
 								return _relationID;

@@ -39,8 +39,13 @@ namespace SmsAssistant
                     int groupid = int.Parse(NavigationContext.QueryString["groupid"]);
                     toDoDB = new ToDataContext(ToDataContext.DBConnectionString);
 
-                    // If no group has this id, grp is null and enumerating the query below throws.
+                    // A tile left pinned for a group that no longer exists opens nothing.
                     Group grp = toDoDB.Groups.Cast<Group>().Where(gp => gp.GroupID == groupid).FirstOrDefault();
+                    if (grp == null)
+                    {
+                        base.OnNavigatedTo(e);
+                        return;
+                    }
 
                     // This query is deferred: it runs against the database once in the foreach and
                     // again in Count(), so both must happen before the context is disposed on
@@ -69,9 +74,9 @@ namespace SmsAssistant
 
 
 
-                    // The tile is matched by "groupid=" followed by the group's id, as it was pinned.
+                    // The tile is matched by its ending, "groupid=" and the group's id, as it was pinned.
                     var tileToFind = ShellTile.ActiveTiles.FirstOrDefault(x =>
-                             x.NavigationUri.ToString().Contains("groupid=" + grp.GroupID));
+                             x.NavigationUri.ToString().EndsWith("groupid=" + grp.GroupID));
                     if (tileToFind != null)
                     {
 

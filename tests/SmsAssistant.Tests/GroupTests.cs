@@ -73,6 +73,13 @@ namespace SmsAssistant.Tests
             }
             Assert.Contains("Tile updated /ShellPage.xaml?groupid=" + friends.GroupID + " Title=Mates Count=2", Device.Shown);
             Assert.Equal("Toast: " + AppResources.Prompt + ": " + AppResources.UpShellTitlePrompt, Device.Shown.Last());
+
+            host.Tap(new MenuItem { DataContext = friends }, "menuModify_Click");
+            Edit(host, "Pals");
+            using (var db = new ToDataContext(ToDataContext.DBConnectionString))
+            {
+                Assert.Equal("Pals", db.Groups.Single().GroupName);
+            }
         }
 
         [Fact]
@@ -80,6 +87,8 @@ namespace SmsAssistant.Tests
         {
             var host = Phone.StartWithGroup("Friends", true, "Bob Stone");
             var friends = Phone.ShowGroups(host, "Friends");
+            var other = new System.Uri("/ShellPage.xaml?groupid=" + friends.GroupID + "0", System.UriKind.Relative);
+            ShellTile.Create(other, new StandardTileData());
             host.Tap(new MenuItem { DataContext = friends }, "menuPinToStart_Click");
             var delete = new MenuItem { DataContext = friends };
             Device.In = new System.IO.StringReader("Cancel");
@@ -100,7 +109,7 @@ namespace SmsAssistant.Tests
             }
             Assert.Empty(((MainPage)host.Page).GroupList);
             Assert.Contains("Tile deleted /ShellPage.xaml?groupid=" + friends.GroupID, Device.Shown);
-            Assert.Empty(ShellTile.ActiveTiles);
+            Assert.Equal(other, ShellTile.ActiveTiles.Single().NavigationUri);
         }
 
         [Fact]
@@ -152,6 +161,10 @@ namespace SmsAssistant.Tests
             tile.Resume();
             Assert.True(tile.Ended);
             Assert.StartsWith("App ended", Device.Shown.Last());
+
+            int shown = Device.Shown.Count;
+            Assert.False(Phone.Start(newPhone: false, page: "/ShellPage.xaml?groupid=99").Ended);
+            Assert.DoesNotContain(Device.Shown.Skip(shown), l => l.StartsWith("SMS"));
         }
     }
 }

@@ -11,23 +11,24 @@ namespace SmsAssistant.Tests
     public class RuleTests
     {
         [Fact]
-        public void TheInitialIsTheLatinLetterThePinyinInitialTheOneByteCharacterOrHash()
+        public void TheInitialIsTheLatinLetterThePinyinInitialOrHash()
         {
             Assert.Equal("B", PersonEntity.GetCharSpellCode("bob"));
             Assert.Equal("Z", PersonEntity.GetCharSpellCode("张伟"));
-            Assert.Equal("5", PersonEntity.GetCharSpellCode("5"));
+            Assert.Equal("#", PersonEntity.GetCharSpellCode("5"));
             Assert.Equal("#", PersonEntity.GetCharSpellCode("12"));
         }
 
         [Fact]
         public void ContactsDataHas27GroupsWithNamesSortedAndRefusesAnEmptyList()
         {
-            var people = new[] { "Bob", "Ann", "Abe", "12" }.Select(n => new PersonEntity { DisplayName = n }).ToList();
+            var people = new[] { "Bob", "Ann", "Abe", "12" }.Select(n => new PersonEntity { DisplayName = n, PhoneNumbers = n }).ToList();
             var data = new ContactsData(people);
 
             Assert.Equal("#ABCDEFGHIJKLMNOPQRSTUVWXYZ", string.Concat(data.Select(g => g.Key)));
             Assert.Equal(new[] { "Abe", "Ann" }, data[1].Select(p => p.DisplayName));
             Assert.Equal("12", data[0].Single().DisplayName);
+            Assert.Equal("12;Abe;Ann;Bob;", data.SeletAll());
             Assert.Throws<Exception>(() => new ContactsData(new List<PersonEntity>()));
         }
 
