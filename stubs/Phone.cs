@@ -57,8 +57,13 @@ namespace Microsoft.Phone.Controls
 
         internal JournalEntry RemoveBackEntry() { return back.Pop().Key; }
 
-        /// <summary>Shows the current page again, as when the user comes back to the app.</summary>
-        internal void Resume() { Content.RaiseNavigatedTo(new NavigationEventArgs(Content, source)); }
+        /// <summary>Shows the current page again, as when the user comes back to the app from a
+        /// launcher or chooser: OnNavigatedTo, then the page's Loaded.</summary>
+        internal void Resume()
+        {
+            Content.RaiseNavigatedTo(new NavigationEventArgs(Content, source));
+            Content.RaiseLoaded();
+        }
 
         private void Show(Uri uri, Page page)
         {

@@ -78,13 +78,13 @@ namespace SMSAssistant
             // page state.
             PhoneApplicationService.Current.State[AutoNavigateLastUsedKey] = true;
 
-            // The database must exist before any page queries it. The context used here is not
-            // disposed.
+            // The database must exist before any page queries it.
             MessageDataContext context = new MessageDataContext(MessageDataContext.DBConnectionString);
             if (!context.DatabaseExists())
             {
                 context.CreateDatabase();
             }
+            context.Dispose();
         }
 
         // Code to execute when the application is activated (brought to foreground)

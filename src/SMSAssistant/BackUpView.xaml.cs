@@ -161,8 +161,7 @@ namespace SMSAssistant
             ApplicationBar.Buttons.Add(deleteBackupButton);
             ApplicationBarIconButton syncButton = new ApplicationBarIconButton(new Uri("/Images/AppBarIcons/refresh.png", UriKind.Relative));
             syncButton.Click += new EventHandler(syncBackupButton_Click);
-            // This button reuses the Delete label text.
-            syncButton.Text = Resource.Delete;
+            syncButton.Text = Resource.Synchronizing;
             ApplicationBar.Buttons.Add(syncButton);
             // The bar stays hidden until sign-in completes.
             ApplicationBar.IsVisible = false;
@@ -185,6 +184,8 @@ namespace SMSAssistant
                 MessageBox.Show("No message to backup");
                 return;
             }
+            // Busy is set first, so an upload that fails at once can clear it again.
+            SetBusy(true, Resource.CreatingBackup);
             //First time to backup
             if (string.IsNullOrEmpty(skyDriveFolderID))
             {
@@ -195,8 +196,6 @@ namespace SMSAssistant
             {
                 UploadFile();
             }
-
-            SetBusy(true, Resource.CreatingBackup);
         }
 
         private void SetBusy(bool isBusy,string msg=" ")
@@ -509,6 +508,8 @@ namespace SMSAssistant
                     {
                         return;
                     }
+                    // Detached first, so a second tap before the download completes restores once.
+                    client.DownloadCompleted -= client_DownloadCompleted;
                     client.DownloadCompleted += client_DownloadCompleted;
                     // The "/content" suffix downloads the file bytes instead of its metadata.
                     client.DownloadAsync(string.Concat(b.FileID, "/content"), b);

@@ -78,12 +78,12 @@ namespace SMSAssistant
                 {
                     DateTime lastView = _message.LastReviewTime.Value.ToLocalTime();
                     // Same local day shows the clock time, e.g. 14:05; a different day in the same
-                    // month shows 3/7; otherwise only the month name is shown.
+                    // month of this year shows 3/7; otherwise only the month name is shown.
                     if (lastView.Date == DateTime.Now.Date)
                     {
                         return lastView.ToString("HH:mm");
                     }
-                    else if (lastView.Month == DateTime.Now.Month)
+                    else if (lastView.Month == DateTime.Now.Month && lastView.Year == DateTime.Now.Year)
                     {
                         return lastView.ToString("M/d");
                     }

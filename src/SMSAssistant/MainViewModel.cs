@@ -57,8 +57,9 @@ namespace SMSAssistant
         public void LoadData(string searchText = "")
         {
             Items.Clear();
-            // A fresh context is made on each load, and DeleteMessage relies on it, so LoadData
-            // must run before any delete.
+            // A fresh context is made on each load, the previous one disposed, and DeleteMessage
+            // relies on it, so LoadData must run before any delete.
+            if (msgDB != null) msgDB.Dispose();
             msgDB = new MessageDataContext(MessageDataContext.DBConnectionString);
             IQueryable<Message> messages;
             if (string.IsNullOrEmpty(searchText))

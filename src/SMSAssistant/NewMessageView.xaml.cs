@@ -55,10 +55,10 @@ namespace SMSAssistant
         {
             if (NavigationContext.QueryString.ContainsKey("id"))
             {
-                // int.Parse throws on a non-numeric id; an id that matches no row leaves message
-                // null, and save and send then dereference it.
+                // int.Parse throws on a non-numeric id; an id that matches no row (a deleted draft)
+                // gives a new copy of the message, which save inserts again.
                 int id = int.Parse(NavigationContext.QueryString["id"]);
-                message = msgDB.Messages.FirstOrDefault(m => m.Id == id);
+                message = msgDB.Messages.FirstOrDefault(m => m.Id == id) ?? message.Clone();
                 if (message != null)
                 {
                     if (message.Contact != null) ApplicationTitle.Content = message.Contact.DisplayName;
@@ -88,12 +88,13 @@ namespace SMSAssistant
                     EmojiManager.Instance.Load();
                 }
             }
-            else
+            else if (!isNew)
             {
                 isNew = true;
                 numberChooserTask.Completed+=new EventHandler<PhoneNumberResult>(numberChooserTask_Completed);
                 // A page opened without an id is a new message, so the contact is picked before
-                // anything else is shown.
+                // anything else is shown; Loaded again, on coming back from a chooser or the
+                // composer, does not open it again.
                 numberChooserTask.Show();
             }
         }
@@ -143,6 +144,8 @@ namespace SMSAssistant
         /// </summary>
         void numberChooserTask_Completed1(object sender, PhoneNumberResult e)
         {
+            // Unsubscribed at once, so a later chooser run, such as the title's, sends nothing.
+            numberChooserTask.Completed-=new EventHandler<PhoneNumberResult>(numberChooserTask_Completed1);
             if (e.Error == null && e.TaskResult == TaskResult.OK)
             {
                 Contact c = msgDB.Contacts.FirstOrDefault(cont => cont.DisplayName == e.DisplayName && cont.PhoneNumber == e.PhoneNumber);
@@ -158,6 +161,7 @@ namespace SMSAssistant
                 msg.Contact = c;
                 msg.Content = ContentPanel.Text;
                 msg.Category = Category.OUT;
+                msgToSend = msg;
                 ApplicationTitle.Content = c.DisplayName;
                 smsTask = new SmsComposeTask() { Body = msg.Content, To = c.PhoneNumber };
                 // The log row is written while the composer is shown, so it records the handoff
@@ -295,7 +299,7 @@ namespace SMSAssistant
             //Create emoji button
             appBarEmojiButton = new ApplicationBarIconButton(new Uri("/Images/AppBarIcons/ApplicationIcon_Expression.png", UriKind.Relative));
             appBarEmojiButton.Click += new EventHandler(appBarEmojiButton_emoji);
-            appBarEmojiButton.Text = SMSAssistant.Resources.Resource.Send;
+            appBarEmojiButton.Text = SMSAssistant.Resources.Resource.Emoji;
             ApplicationBar.Buttons.Add(appBarEmojiButton);
             // Create a new button and set the text value to the localized string from the resources.
             ApplicationBarIconButton sendMessageButton = new ApplicationBarIconButton(new Uri("/Images/AppBarIcons/appbar.messaging.rest.png", UriKind.Relative));

@@ -37,6 +37,7 @@ namespace SMSAssistant.Tests
             var page = Open(host, false);
             Assert.Equal(new[] { "b.TXT", "a.TXT" }, Model(page).Backups.Select(b => b.BackupFileUrl));
             Assert.Equal("All your 3 messages were backuped at " + at.ToLocalTime() + ".", Model(page).Backups[1].ToString());
+            Assert.True(Model(page).HasBack);
             Assert.False(page.ApplicationBar.IsVisible);
 
             host.Tap(page.signinBtn);

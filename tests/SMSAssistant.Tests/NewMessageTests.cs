@@ -56,12 +56,15 @@ namespace SMSAssistant.Tests
                 Assert.Equal("Ann Lee", sent.Contact.DisplayName);
                 Assert.Single(db.Contacts);
             }
+
+            host.Resume();
+            Assert.Single(Device.Shown, l => l.StartsWith("PhoneNumberChooser"));
         }
 
         [Fact]
         public void SendWithoutAContactOpensTheChooserFirst()
         {
-            var host = Phone.Start("Nobody\nBob Stone");
+            var host = Phone.Start("Nobody\nBob Stone\nAnn Lee");
             var page = New(host);
             host.Do(() => page.ContentPanel.Text = "yo");
             host.Tap(page.ApplicationBar.Buttons[2]);
@@ -69,6 +72,10 @@ namespace SMSAssistant.Tests
             Assert.Equal(new[] { "PhoneNumberChooser -> Bob Stone 555-0202", "SMS To=555-0202 Body=yo" }, Device.Shown.TakeLast(2));
             Assert.Equal("Bob Stone", page.ApplicationTitle.Content);
             using (var db = Phone.Db()) Assert.Equal(Category.OUT, db.Messages.Single(m => m.Content == "yo" && m.Contact.PhoneNumber == "555-0202").Category);
+
+            host.Tap(page.ApplicationTitle);
+            Assert.Equal("Ann Lee", page.ApplicationTitle.Content);
+            Assert.Single(Device.Shown, l => l.StartsWith("SMS"));
         }
 
         [Fact]

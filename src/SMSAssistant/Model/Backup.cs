@@ -71,10 +71,6 @@ namespace SMSAssistant.Model
             }
         }
 
-        /// <summary>
-        /// The setter raises no change notifications, so a FileID set after the object is attached
-        /// may not be detected as a change.
-        /// </summary>
         private string fileID;
         [Column]
         public string FileID
@@ -82,7 +78,9 @@ namespace SMSAssistant.Model
             get { return fileID; }
             set
             {
+                NotifyPropertyChanging("FileID");
                 fileID = value;
+                NotifyPropertyChanged("FileID");
             }
         }
 

@@ -126,7 +126,7 @@ namespace SMSAssistant.Model
 
         /// <summary>
         /// This column holds the foreign key. It stays null until a contact is assigned, and
-        /// assigning null to Contact leaves the old key value in place.
+        /// assigning null to Contact clears it again.
         /// </summary>
         [Column]
         internal int? _contactId;
@@ -146,6 +146,10 @@ namespace SMSAssistant.Model
                 if (value != null)
                 {
                     this._contactId = value.Id;
+                }
+                else
+                {
+                    this._contactId = null;
                 }
                 NotifyPropertyChanged("Contact");
             }
@@ -190,6 +194,7 @@ namespace SMSAssistant.Model
                 Content = this.content,
                 CreateTime = DateTime.UtcNow,
                 Contact = this.Contact,
+                Category = this.category,
                 Title = this.title,
                 ReceiveTime = this.receiveTime,
                 LastReviewTime = DateTime.UtcNow,

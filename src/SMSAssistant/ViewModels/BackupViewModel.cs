@@ -39,6 +39,7 @@ namespace SMSAssistant.ViewModels
             set
             {
                 backups = value;
+                hasBack = backups.Count > 0;
                 NotifyPropertyChanged("Backups");
                 NotifyPropertyChanged("HasBack");
             }
@@ -78,6 +79,7 @@ namespace SMSAssistant.ViewModels
             msgDB.Backups.InsertOnSubmit(backup);
             msgDB.SubmitChanges();
             Backups.Insert(0, backup);
+            HasBack = true;
         }
 
         internal void Delete(Backup backup)
@@ -85,6 +87,7 @@ namespace SMSAssistant.ViewModels
             msgDB.Backups.DeleteOnSubmit(backup);
             msgDB.SubmitChanges();
             Backups.Remove(backup);
+            HasBack = Backups.Count > 0;
         }
 
         internal void Restore(List<Message> messages)
