@@ -157,6 +157,10 @@ namespace SmsAssistant
             ProcStackp.Visibility = Visibility.Visible;
 
             PersonsList = new List<PersonEntity>();
+            // Every checkbox is rebuilt unticked, also on coming back to the page, so no number
+            // stays ticked either.
+            PhoneNums.Clear();
+            appBarBtnSend.IsEnabled = false;
 
             // Create data context and obtain the persons of the current group.
             toDoDB = new ToDataContext(ToDataContext.DBConnectionString);
@@ -192,8 +196,8 @@ namespace SmsAssistant
         }
 
         /// <summary>
-        /// The send button is enabled again only from the checkbox handler, so a page returned to
-        /// with numbers still held keeps its previous state instead of being forced off here.
+        /// The send button is enabled again only from the checkbox handler; LoadData, run on every
+        /// Loaded, drops the numbers with the ticks.
         /// </summary>
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
@@ -432,10 +436,8 @@ namespace SmsAssistant
                 }
                 toDoDB.SubmitChanges();
 
-                // Reloading rebuilds every checkbox unticked, so no number stays ticked either.
+                // Reloading rebuilds every checkbox unticked and drops the ticked numbers.
                 LoadData();
-                PhoneNums.Clear();
-                appBarBtnSend.IsEnabled = false;
                 pbLoad.Visibility = Visibility.Collapsed;
                 // Tells other pages that group data changed and needs refreshing.
                 App.isChanges = true;

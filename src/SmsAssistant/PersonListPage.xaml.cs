@@ -51,6 +51,9 @@ namespace SmsAssistant
         {
             ProcStackp.Visibility = Visibility.Visible;
             PersonsList = new List<PersonEntity>();
+            // The list is rebuilt unticked, also on coming back to the page, so no name stays
+            // picked either.
+            StrBdContacts.Clear();
             toDoDB = new ToDataContext(ToDataContext.DBConnectionString);
             // Contacts already in the current group are excluded. Grouping by name keeps one row
             // per name even when the table holds several rows for it.

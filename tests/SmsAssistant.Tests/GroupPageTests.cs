@@ -42,6 +42,9 @@ namespace SmsAssistant.Tests
             Assert.Equal("SMS To=555-0203; Body=", Device.Shown.Last());
             host.Tap(bob);
             Assert.False(send.IsEnabled);
+            host.Tap(bob);
+            host.Resume();
+            Assert.False(send.IsEnabled);
 
             host.Back();
             Phone.AddGroup(host, "Empty");
@@ -92,6 +95,8 @@ namespace SmsAssistant.Tests
             host.Tap(page.ApplicationBar.Buttons[1]);
             var pick = (PersonListPage)host.Page;
             Assert.Equal(new[] { "Bob Stone", "Carl Wu", "张伟" }, pick.PersonsList.Select(p => p.DisplayName));
+            host.Tap(new CheckBox { Tag = pick.PersonsList.Single(p => p.DisplayName == "Carl Wu").PersonID }, "CbSelected_Click");
+            host.Resume();
 
             foreach (string name in new[] { "张伟", "Bob Stone" })
             {
