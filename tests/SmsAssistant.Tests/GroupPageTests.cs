@@ -139,7 +139,7 @@ namespace SmsAssistant.Tests
             foreach (var step in new System.Action[]
             {
                 () => { },
-                () => host.Tap(new TextBlock { DataContext = Phone.ShowGroups(host, "Friends") }, "TextBlock_MouseLeftButtonUp"),
+                () => Open(host, Phone.ShowGroups(host, "Friends")),
                 () => host.Tap(host.Page.ApplicationBar.Buttons[1])
             })
             {

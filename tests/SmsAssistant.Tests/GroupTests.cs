@@ -10,12 +10,6 @@ namespace SmsAssistant.Tests
 {
     public class GroupTests
     {
-        private static void Edit(PhoneHost host, string name)
-        {
-            host.Do(() => host.Find<TextBox>("tbGroupname").Text = name);
-            host.Tap(host.Find<Button>("btnOk"));
-        }
-
         [Fact]
         public void AddedGroupsAreStoredAndListedAndTrialRefusesAThird()
         {
@@ -40,9 +34,9 @@ namespace SmsAssistant.Tests
             var host = Phone.StartWithGroup("Friends", false, "Bob Stone");
             var friends = Phone.ShowGroups(host, "Friends");
             host.Tap(host.Page.ApplicationBar.Buttons[1]);
-            Edit(host, " ");
+            Phone.EditGroupName(host, " ");
             Assert.StartsWith("MessageBox: " + AppResources.GroupNameError, Device.Shown.Last());
-            Edit(host, "friends");
+            Phone.EditGroupName(host, "friends");
             Assert.Equal("MessageBox: " + AppResources.GroupNameRe + " [" + AppResources.Prompt + "] -> OK", Device.Shown.Last());
             host.Do(() => host.Find<TextBox>("tbGroupname").Text = "Old school friends");
             Assert.StartsWith("MessageBox: " + AppResources.GroupNameLengthError, Device.Shown.Last());
@@ -63,7 +57,7 @@ namespace SmsAssistant.Tests
             var friends = Phone.ShowGroups(host, "Friends");
             host.Tap(new MenuItem { DataContext = friends }, "menuPinToStart_Click");
             host.Tap(new MenuItem { DataContext = friends }, "menuModify_Click");
-            Edit(host, "Mates");
+            Phone.EditGroupName(host, "Mates");
             host.Until(() => ((MainPage)host.Page).PersonsList.Count == 5);
 
             using (var db = new ToDataContext(ToDataContext.DBConnectionString))
@@ -75,7 +69,7 @@ namespace SmsAssistant.Tests
             Assert.Equal("Toast: " + AppResources.Prompt + ": " + AppResources.UpShellTitlePrompt, Device.Shown.Last());
 
             host.Tap(new MenuItem { DataContext = friends }, "menuModify_Click");
-            Edit(host, "Pals");
+            Phone.EditGroupName(host, "Pals");
             using (var db = new ToDataContext(ToDataContext.DBConnectionString))
             {
                 Assert.Equal("Pals", db.Groups.Single().GroupName);

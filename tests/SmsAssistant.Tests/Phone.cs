@@ -57,6 +57,12 @@ namespace SmsAssistant.Tests
         public static void AddGroup(PhoneHost host, string name)
         {
             host.Tap(host.Page.ApplicationBar.Buttons[1]);
+            EditGroupName(host, name);
+        }
+
+        /// <summary>Types the name into the open group editor and taps OK.</summary>
+        public static void EditGroupName(PhoneHost host, string name)
+        {
             host.Do(() => host.Find<TextBox>("tbGroupname").Text = name);
             host.Tap(host.Find<Button>("btnOk"));
         }

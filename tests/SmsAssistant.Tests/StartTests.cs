@@ -32,7 +32,7 @@ namespace SmsAssistant.Tests
 
         private static void AssertListed(PhoneHost host)
         {
-            var list = (ContactsData)((LongListSelector)host.Page.FindName("PeopleListSelector")).ItemsSource;
+            var list = (ContactsData)host.Find<LongListSelector>("PeopleListSelector").ItemsSource;
             Assert.Equal(27, list.Count);
             Assert.Equal(new[] { "Ann Lee" }, list.Single(g => g.Key == "A").Select(p => p.DisplayName));
             Assert.Equal(2, list.Single(g => g.Key == "B").Count);
@@ -45,7 +45,7 @@ namespace SmsAssistant.Tests
             var host = Phone.Start(addressBook: Phone.AddressBook());
 
             Assert.Contains("MessageBox: " + AppResources.NoContact + " [] -> OK", Device.Shown);
-            Assert.Equal(AppResources.NoContact, ((System.Windows.Controls.TextBlock)host.Page.FindName("LoadTbk")).Text);
+            Assert.Equal(AppResources.NoContact, host.Find<System.Windows.Controls.TextBlock>("LoadTbk").Text);
         }
     }
 }
