@@ -304,7 +304,7 @@ namespace SmsAssistant
                             kfStart.KeyTime = TimeSpan.FromMilliseconds(0);
                             // Starts flat (0 degrees) and swivels to 90 so each tile turns edge-on
                             // before the close.
-                            kfStart.Value = kfStart.Value = 0;
+                            kfStart.Value = 0;
                             kfStart.EasingFunction = ease;
 
                             EasingDoubleKeyFrame kf1 = new EasingDoubleKeyFrame();

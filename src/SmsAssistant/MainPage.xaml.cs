@@ -825,10 +825,10 @@ namespace SmsAssistant
             //删除联系人时,查询该联系人是否有分组
             ProcStackp.Visibility = Visibility.Visible;
             LoadTbk.Text = AppResources.Deleting;
-            Group name = (Group)(sender as Microsoft.Phone.Controls.MenuItem).DataContext;
+            Group selectedGroup = (Group)(sender as Microsoft.Phone.Controls.MenuItem).DataContext;
 
                 var pes = from Person p in toDoDB.Persons
-                          where p.Groupname == name.GroupName
+                          where p.Groupname == selectedGroup.GroupName
                           select p;
                 num = pes.Count();
                 if (num > 0)
@@ -849,23 +849,23 @@ namespace SmsAssistant
                 }
               // A pinned tile for this group is found by its "groupid=" query ending and removed
               // along with the group.
-              ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().EndsWith("groupid=" + name.GroupID));
+              ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().EndsWith("groupid=" + selectedGroup.GroupID));
               if (tile != null)
               {
                   tile.Delete();
               }
               // Relations are deleted and submitted before the group row itself is deleted.
               var rls=from Relation r in toDoDB.Relations 
-                             where r.GroupID==name.GroupID
+                             where r.GroupID==selectedGroup.GroupID
                              select r;
                     toDoDB.Relations.DeleteAllOnSubmit<Relation>(rls);
                     toDoDB.SubmitChanges();
                     var gps = from Group g in toDoDB.Groups 
-                              where g.GroupID==name.GroupID
+                              where g.GroupID==selectedGroup.GroupID
                               select g;
                     Group gp = gps.FirstOrDefault();
                         toDoDB.Groups.DeleteOnSubmit(gp);
-                        GroupList.Remove(name);
+                        GroupList.Remove(selectedGroup);
                         toDoDB.SubmitChanges();
                         // The people list is reloaded only when members were actually moved.
                         if (num > 0) UpdateThread();

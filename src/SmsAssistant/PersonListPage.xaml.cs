@@ -117,11 +117,11 @@ namespace SmsAssistant
             Group group = PhoneApplicationService.Current.State["groupname"] as Group;
             for (int i = 0; i < contacts.Length - 1; i++)
             {
-                var rings = from todo in toDoDB.Persons
+                var persons = from todo in toDoDB.Persons
                             where todo.PersonName == contacts[i]
                             select todo;
                 // Every row with the chosen name is moved to the group, not just the one shown.
-                foreach (Person p in rings)
+                foreach (Person p in persons)
                 {
                     p.Groupname = group.GroupName;
                     var findRel = from re in toDoDB.Relations
@@ -193,12 +193,12 @@ namespace SmsAssistant
                 var _itemsControl = e.ItemsControl;
                 foreach (var item in _itemsControl.Items)
                 {
-                    var rat = _itemsControl.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
-                    if (rat != null)
+                    var container = _itemsControl.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
+                    if (container != null)
                     {
                         // The border is the template root, and its PlaneProjection is the
                         // animation target.
-                        Border _itemBorder = VisualTreeHelper.GetChild(rat, 0) as Border;
+                        Border _itemBorder = VisualTreeHelper.GetChild(container, 0) as Border;
                         if (_itemBorder != null)
                         {
                             //create rotation animation
@@ -247,10 +247,10 @@ namespace SmsAssistant
             var _itemsControl = e.ItemsControl;
             foreach (var item in _itemsControl.Items)
             {
-                var rat = _itemsControl.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
-                if (rat != null)
+                var container = _itemsControl.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
+                if (container != null)
                 {
-                    Border _itemBorder = VisualTreeHelper.GetChild(rat, 0) as Border;
+                    Border _itemBorder = VisualTreeHelper.GetChild(container, 0) as Border;
                     if (_itemBorder != null)
                     {
                         DoubleAnimationUsingKeyFrames _itemRotationX = new DoubleAnimationUsingKeyFrames();

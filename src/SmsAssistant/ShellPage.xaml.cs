@@ -40,7 +40,7 @@ namespace SmsAssistant
                     toDoDB = new ToDataContext(ToDataContext.DBConnectionString);
 
                     // A tile left pinned for a group that no longer exists opens nothing.
-                    Group grp = toDoDB.Groups.Cast<Group>().Where(gp => gp.GroupID == groupid).FirstOrDefault();
+                    Group grp = toDoDB.Groups.Where(gp => gp.GroupID == groupid).FirstOrDefault();
                     if (grp == null)
                     {
                         base.OnNavigatedTo(e);
@@ -51,7 +51,7 @@ namespace SmsAssistant
                     // again in Count(), so both must happen before the context is disposed on
                     // leaving the page.
                     var all =
-                        from todo in toDoDB.Persons.Cast<Person>()
+                        from todo in toDoDB.Persons
                         where todo.Groupname == grp.GroupName
                         select todo;
 

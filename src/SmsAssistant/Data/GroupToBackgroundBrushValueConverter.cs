@@ -11,13 +11,13 @@ namespace SmsAssistant.Data
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            PersonGroup person = value as PersonGroup;
+            PersonGroup group = value as PersonGroup;
             object brush = null;
-            if (person != null)
+            if (group != null)
             {
                 // Groups with no members get the chrome brush, so empty letters look disabled in
                 // the jump list, while groups with members get the accent colour.
-                if (person.Count == 0)
+                if (group.Count == 0)
                 {
                     brush = (SolidColorBrush)Application.Current.Resources["PhoneChromeBrush"];
                 }
