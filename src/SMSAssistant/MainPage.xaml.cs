@@ -236,16 +236,13 @@ namespace SMSAssistant
             appPinMenuItem.Click += new EventHandler(ApplicationBarMenuItem_Click);
             ApplicationBar.MenuItems.Add(appPinMenuItem);
 
-            // The variable names are swapped: this item opens the backup page through
-            // ApplicationBarMenuItem2_Click, and the next one opens rate-app through
-            // ApplicationBarMenuItem3_Click.
-            var reviewMenuItem = new ApplicationBarMenuItem(Resource.BackupMenuItemLabel);
-            reviewMenuItem.Click += new EventHandler(ApplicationBarMenuItem2_Click);
-            ApplicationBar.MenuItems.Add(reviewMenuItem);
-
-            var backupMenuItem = new ApplicationBarMenuItem(Resource.MenuRateApp);
-            backupMenuItem.Click += new EventHandler(ApplicationBarMenuItem3_Click);
+            var backupMenuItem = new ApplicationBarMenuItem(Resource.BackupMenuItemLabel);
+            backupMenuItem.Click += new EventHandler(ApplicationBarMenuItem2_Click);
             ApplicationBar.MenuItems.Add(backupMenuItem);
+
+            var reviewMenuItem = new ApplicationBarMenuItem(Resource.MenuRateApp);
+            reviewMenuItem.Click += new EventHandler(ApplicationBarMenuItem3_Click);
+            ApplicationBar.MenuItems.Add(reviewMenuItem);
         }
 
         ContextMenu menu;

@@ -64,14 +64,13 @@ namespace SMSAssistant
             IQueryable<Message> messages;
             if (string.IsNullOrEmpty(searchText))
             {
-                var query = from msg in msgDB.Messages orderby msg.CreateTime descending select msg;
-                messages = query;
+                messages = from msg in msgDB.Messages orderby msg.CreateTime descending select msg;
             }
             else
             {
                 // Contact fields are tested only after the null check, so messages without a
                 // contact can still match on title or content.
-                var query = from msg in msgDB.Messages.Cast<Message>()
+                messages = from msg in msgDB.Messages
                              where msg.Title.Contains(searchText)
                                     || msg.Content.Contains(searchText)
                                     || (msg.Contact != null && (
@@ -79,7 +78,6 @@ namespace SMSAssistant
                                         || msg.Contact.PhoneNumber.Contains(searchText)))
                              orderby msg.CreateTime descending
                              select msg;
-                messages = query;
             }
             // The query runs here, and Items is rebuilt from scratch, so a repeated search never
             // keeps stale rows.
@@ -111,9 +109,9 @@ namespace SMSAssistant
             this.msgDB.SubmitChanges();
         }
 
-        internal void Search(string p)
+        internal void Search(string searchText)
         {
-            LoadData(p);
+            LoadData(searchText);
         }
     }
 }

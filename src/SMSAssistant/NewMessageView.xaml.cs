@@ -142,10 +142,10 @@ namespace SMSAssistant
         /// <summary>
         /// Send message to the choosen number.
         /// </summary>
-        void numberChooserTask_Completed1(object sender, PhoneNumberResult e)
+        void numberChooserTask_SendCompleted(object sender, PhoneNumberResult e)
         {
             // Unsubscribed at once, so a later chooser run, such as the title's, sends nothing.
-            numberChooserTask.Completed-=new EventHandler<PhoneNumberResult>(numberChooserTask_Completed1);
+            numberChooserTask.Completed-=new EventHandler<PhoneNumberResult>(numberChooserTask_SendCompleted);
             if (e.Error == null && e.TaskResult == TaskResult.OK)
             {
                 Contact c = msgDB.Contacts.FirstOrDefault(cont => cont.DisplayName == e.DisplayName && cont.PhoneNumber == e.PhoneNumber);
@@ -218,7 +218,7 @@ namespace SMSAssistant
                 // Swaps the handler so the chosen number is sent instead of merely shown; dropping
                 // the first handler avoids both of them running.
                 numberChooserTask.Completed-=new EventHandler<PhoneNumberResult>(numberChooserTask_Completed);
-                numberChooserTask.Completed+=new EventHandler<PhoneNumberResult>(numberChooserTask_Completed1);
+                numberChooserTask.Completed+=new EventHandler<PhoneNumberResult>(numberChooserTask_SendCompleted);
                 numberChooserTask.Show();
             }
             
@@ -230,15 +230,15 @@ namespace SMSAssistant
             emojiList.Visibility = System.Windows.Visibility.Visible;
             appBarEmojiButton.Click-=new EventHandler(appBarEmojiButton_emoji);
             // The emoji button toggles by swapping its Click handler, so the next tap runs
-            // appBarEmojiButton_emoji1 and closes the list.
-            appBarEmojiButton.Click+=new EventHandler(appBarEmojiButton_emoji1);
+            // appBarEmojiButton_hideEmoji and closes the list.
+            appBarEmojiButton.Click+=new EventHandler(appBarEmojiButton_hideEmoji);
             //focus is needed in order to get selected thumbnail tapped.
             Deployment.Current.Dispatcher.BeginInvoke(() => {
                 emojiList.Focus();
             });            
         }
 
-        void appBarEmojiButton_emoji1(object sender, EventArgs e)
+        void appBarEmojiButton_hideEmoji(object sender, EventArgs e)
         {
             // The caret is moved to the end because emojis are always appended there, not at the
             // cursor.
@@ -249,7 +249,7 @@ namespace SMSAssistant
             // Restores the opening handler so the button toggles back; these two must stay paired
             // or the button ends up with two handlers or none.
             appBarEmojiButton.Click+=new EventHandler(appBarEmojiButton_emoji);
-            appBarEmojiButton.Click-=new EventHandler(appBarEmojiButton_emoji1);
+            appBarEmojiButton.Click-=new EventHandler(appBarEmojiButton_hideEmoji);
         }
 
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)
