@@ -398,12 +398,6 @@ namespace SmsAssistant
             MenuItem mi = (MenuItem)sender;
             PersonEntity p = mi.DataContext as PersonEntity;
             pbLoad.Visibility = Visibility.Visible;
-            // A removed member's number is dropped from the recipients so it cannot be sent to
-            // after the list reloads.
-            if (PhoneNums.ToString().Contains(p.PhoneNumbers + ";"))
-            {
-                PhoneNums=MainPage.RemoveEntry(PhoneNums, p.PhoneNumbers);
-            }
             //移出分组
                 var todoPerson = from todo in toDoDB.Persons
                                  where todo.PersonName == p.DisplayName

@@ -118,8 +118,8 @@ namespace SmsAssistant
             for (int i = 0; i < contacts.Length - 1; i++)
             {
                 var persons = from todo in toDoDB.Persons
-                            where todo.PersonName == contacts[i]
-                            select todo;
+                              where todo.PersonName == contacts[i]
+                              select todo;
                 // Every row with the chosen name is moved to the group, not just the one shown.
                 foreach (Person p in persons)
                 {
